@@ -96,11 +96,10 @@ namespace XNACommon
         /// </summary>
         public void Rewind()
         {
-            // mrTimeUntilNextNode is not reset here, so during playback the next node change still
-            // follows the old countdown.
             mrTrackTime = 0.0f;
             mnCurrentNode = 0;
             mnNextNode = 1;
+            mrTimeUntilNextNode = mTrackData.maNodes[1].mTime;
         }
 
         public CameraTrack()
@@ -461,9 +460,9 @@ namespace XNACommon
                     else
                     {
                         mrTrackTime = mTrackData.maNodes[mnNextNode].mTime;
-                        // This check lets mnCurrentNode reach mnNumNodes and beyond, so the node
-                        // array can be indexed past its end.
-                        if (mnCurrentNode <= mnNumNodes)
+                        // The last node is reached as the end of the last segment, so the next
+                        // node is never past the node array.
+                        if (mnCurrentNode < mnNumNodes - 2)
                         {
                             mnCurrentNode++;
                         }

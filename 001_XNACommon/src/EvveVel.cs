@@ -49,7 +49,7 @@ namespace XNACommon
         /// <summary>
         /// Attract this particle towards gravity
         /// </summary>
-        bool mbGravity;
+        public bool mbGravity;
 
         /// <summary>
         /// Attract this particle friction in current environment - i.e. not bouncing for ever.
@@ -59,7 +59,18 @@ namespace XNACommon
         /// <summary>
         /// Life Span in Seconds
         /// </summary>
-        float mrLifeSpan;
+        public float mrLifeSpan;
+
+        /// <summary>
+        /// Look of a particle system's particle: size, the size it grows to and how fast, its
+        /// speed change along its path, colour, and the life span it started with.
+        /// </summary>
+        public float mrScale;
+        public float mrMaxScale;
+        public float mrExpansion;
+        public float mrAcceleration;
+        public Vector4 mColour;
+        public float mrStartLifeSpan;
 
         /// <summary>
         /// Gravity Direction and Pull

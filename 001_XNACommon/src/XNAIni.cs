@@ -47,7 +47,12 @@ namespace XNACommon
         }
 
         public void WriteToDisk()
-        {            
+        {
+            string filelocation = Path.Combine(StorageContainer.TitleLocation, filename);
+            using (StreamWriter file = new StreamWriter(new FileStream(filelocation, FileMode.Create, FileAccess.Write)))
+            {
+                writeini(file);
+            }
         }
 
         public bool FileExists()
@@ -386,8 +391,7 @@ namespace XNACommon
                 foreach (System.Collections.DictionaryEntry entry in dict)
                 {
                     string k = (string)entry.Key;
-                    // This is a prefix test, so section "a" also picks up keys from section "ab".
-                    if (k.StartsWith(section))
+                    if (k.StartsWith(section + HEADER_SEPARATOR))
                     {
                         if (entry.Value != null)
                         {

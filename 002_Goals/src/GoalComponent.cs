@@ -75,9 +75,8 @@ namespace Goals {
         /// </summary>
         Dictionary<Gamer, Dictionary<Goal, GamerGoal>> gamerGoals;
         /// <summary>
-        /// Records loaded by LoadGoals(path) are keyed by gamertag string and kept here.
-        /// GetGamerGoalScore and WinGoal only read gamerGoals, so these entries do not affect them
-        /// in the shown code.
+        /// Records loaded by LoadGoals(path) are keyed by gamertag string and kept here until the
+        /// gamer's own table is first made from them.
         /// </summary>
         Dictionary<string, Dictionary<Goal, GamerGoal>> tempGamerGoals;
         /// <summary>
@@ -299,7 +298,7 @@ namespace Goals {
             if (index < 0 || index >= goals.Count) {
                 throw new IndexOutOfRangeException("No such goal at position " + index);
             }
-            if (!gamerGoals.ContainsKey(gamer)) {
+            if (!HasGamerGoals(gamer)) {
                 gamerGoals.Add(gamer, new Dictionary<Goal, GamerGoal>());
             }
             // An already-owned goal returns here, so repeat wins queue no second notification.
@@ -319,7 +318,7 @@ namespace Goals {
 
         public uint GetGamerGoalScore(Gamer gamer) {
             uint score = 0;
-            if (!gamerGoals.ContainsKey(gamer)) {
+            if (!HasGamerGoals(gamer)) {
                 return 0;
             }
             // Only currently registered goals count. The sum fits in a uint, since each goal is at
@@ -331,6 +330,18 @@ namespace Goals {
                     }
             }
             return score;
+        }
+
+        /// <summary>
+        /// Whether the gamer has a table; the first time, one loaded for their gamertag by
+        /// LoadGoals(path) becomes it.
+        /// </summary>
+        private bool HasGamerGoals(Gamer gamer) {
+            if (!gamerGoals.ContainsKey(gamer) && tempGamerGoals.ContainsKey(gamer.Gamertag)) {
+                gamerGoals.Add(gamer, tempGamerGoals[gamer.Gamertag]);
+                tempGamerGoals.Remove(gamer.Gamertag);
+            }
+            return gamerGoals.ContainsKey(gamer);
         }
 
         public string GetGoalDescription(string name) {
@@ -380,7 +391,7 @@ namespace Goals {
             // File layout: the tag char 'i', an Int32 count, then per goal a UInt32 id and a bool
             // owned. A gamer with no record writes a count of 0.
             bWrite.Write('i'); // Individual achievements
-            if (gamerGoals.ContainsKey(gamer)) {
+            if (HasGamerGoals(gamer)) {
                 Dictionary<Goal, GamerGoal> gamerGoals = this.gamerGoals[gamer];
                 bWrite.Write(goals.Count);
                 for (int i = 0; i < goals.Count; i++) {
@@ -475,7 +486,7 @@ namespace Goals {
 
             // Loading fills in the gamer's live table, creating it if needed. Owned states are
             // overwritten, not merged, and no notifications are queued.
-            if (!this.gamerGoals.ContainsKey(gamer)) {
+            if (!HasGamerGoals(gamer)) {
                 this.gamerGoals.Add(gamer, new Dictionary<Goal, GamerGoal>());
             }
             Dictionary<Goal, GamerGoal> gamerGoals = this.gamerGoals[gamer];

@@ -152,7 +152,7 @@ namespace RaldeRex
             {
                 // Track folders are numbered from 1, while the tournament and race indexes count
                 // from 0.
-                XmlReader textReader = XmlReader.Create("Content\\Levels\\Track" + (mGame.mTournamentIndex + 1).ToString() + "_" + (mGame.mTournamentRaceNumber + 1).ToString() + "\\AIWaypoints.xml", settings);
+                XmlReader textReader = XmlReader.Create(TitleContainer.OpenStream("Content/Levels/Track" + (mGame.mTournamentIndex + 1).ToString() + "_" + (mGame.mTournamentRaceNumber + 1).ToString() + "/AIWaypoints.xml"), settings);
 
                 XmlSerializer serializer = new XmlSerializer(typeof(List<AIWaypoint>));
                 mTrackWaypoints = (List<AIWaypoint>)serializer.Deserialize(textReader);

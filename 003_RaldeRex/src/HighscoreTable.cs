@@ -193,7 +193,7 @@ namespace RaldeRex
                 if (mCurrentState == CurrentState.ViewingLeaderboard)
                 {
 					if (mGame.mInputController.wasButtonPressed(XNAInputController.XNAInputData.InputDataButtons.DPadDown, mGame.mActivePlayerIndex)
-						|| mGame.mInputController.wasAnalogInputPressed(XNAInputController.XNAInputData.InputDataAnalogInputs.LS_Y, mGame.mActivePlayerIndex, -0.2f))
+						|| mGame.mInputController.wasAnalogInputPressed(XNAInputController.XNAInputData.InputDataAnalogInputs.LeftThumbstickY, mGame.mActivePlayerIndex, -0.2f))
                     {
                         // Scrolling down is allowed only while a full window of
                         // mNumVisibleLeaderboardEntries rows remains. With 10 scores the index
@@ -205,7 +205,7 @@ namespace RaldeRex
                         }
                     }
 					else if (mGame.mInputController.wasButtonPressed(XNAInputController.XNAInputData.InputDataButtons.DPadUp, mGame.mActivePlayerIndex) 
-						|| mGame.mInputController.wasAnalogInputPressed(XNAInputController.XNAInputData.InputDataAnalogInputs.LS_Y, mGame.mActivePlayerIndex, 0.2f))
+						|| mGame.mInputController.wasAnalogInputPressed(XNAInputController.XNAInputData.InputDataAnalogInputs.LeftThumbstickY, mGame.mActivePlayerIndex, 0.2f))
                     {
                         // The index never goes below 3, because ranks 1 to 3 are always shown
                         // separately in the top three.

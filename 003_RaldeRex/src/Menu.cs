@@ -231,12 +231,12 @@ namespace RaldeRex
 
             if (mHorizontalSelect)
             {
-                if (mGame.mInputController.wasButtonPressed(XNAInputController.XNAInputData.InputDataButtons.RIGHT_DPAD, (int)mActivePadIndex))
+                if (mGame.mInputController.wasButtonPressed(XNAInputController.XNAInputData.InputDataButtons.DPadRight, (int)mActivePadIndex))
                 {
                     mTimeSinceLastButtonPress = 0;
                     mSelectedItemIndex++;
                 }
-                else if (mGame.mInputController.wasButtonPressed(XNAInputController.XNAInputData.InputDataButtons.LEFT_DPAD, (int)mActivePadIndex))
+                else if (mGame.mInputController.wasButtonPressed(XNAInputController.XNAInputData.InputDataButtons.DPadLeft, (int)mActivePadIndex))
                 {
                     mTimeSinceLastButtonPress = 0;
                     mSelectedItemIndex--;
@@ -244,8 +244,8 @@ namespace RaldeRex
             }
             else
             {
-                if (mGame.mInputController.wasButtonPressed(XNAInputController.XNAInputData.InputDataButtons.DOWN_DPAD, (int)mActivePadIndex) ||
-                    mGame.mInputController.wasAnalogInputPressed(XNAInputController.XNAInputData.InputDataAnalogInputs.LEFT_THUMB_STICK_Y, (int)mActivePadIndex, -0.2f))
+                if (mGame.mInputController.wasButtonPressed(XNAInputController.XNAInputData.InputDataButtons.DPadDown, (int)mActivePadIndex) ||
+                    mGame.mInputController.wasAnalogInputPressed(XNAInputController.XNAInputData.InputDataAnalogInputs.LeftThumbstickY, (int)mActivePadIndex, -0.2f))
                 {
                     // Logo particles burst only on menus with more than three items. After the
                     // burst, the wind is re-armed to blow once the stick has been idle for
@@ -263,8 +263,8 @@ namespace RaldeRex
                     mTimeSinceLastButtonPress = 0;
                     mSelectedItemIndex++;
                 }
-                else if (mGame.mInputController.wasButtonPressed(XNAInputController.XNAInputData.InputDataButtons.UP_DPAD, (int)mActivePadIndex) ||
-                         mGame.mInputController.wasAnalogInputPressed(XNAInputController.XNAInputData.InputDataAnalogInputs.LEFT_THUMB_STICK_Y, (int)mActivePadIndex, 0.2f))
+                else if (mGame.mInputController.wasButtonPressed(XNAInputController.XNAInputData.InputDataButtons.DPadUp, (int)mActivePadIndex) ||
+                         mGame.mInputController.wasAnalogInputPressed(XNAInputController.XNAInputData.InputDataAnalogInputs.LeftThumbstickY, (int)mActivePadIndex, 0.2f))
                 {
                     if (mPlaySFX)
                     {
@@ -312,7 +312,7 @@ namespace RaldeRex
                     mBackPressedCallback();
                 }
             }
-            if (mGame.mInputController.wasButtonPressed(XNAInputController.XNAInputData.InputDataButtons.BACK, (int)mActivePadIndex))
+            if (mGame.mInputController.wasButtonPressed(XNAInputController.XNAInputData.InputDataButtons.Back, (int)mActivePadIndex))
             {
                 if (mBackPressedCallback != null)
                 {
@@ -337,7 +337,7 @@ namespace RaldeRex
                     enable(false);
                     return;
                 }
-                if (mBackValid && mGame.mInputController.wasButtonPressed(XNAInputController.XNAInputData.InputDataButtons.START, (int)mActivePadIndex))
+                if (mBackValid && mGame.mInputController.wasButtonPressed(XNAInputController.XNAInputData.InputDataButtons.Start, (int)mActivePadIndex))
                 {
                     enable(false);
                     return;

@@ -189,13 +189,13 @@ namespace RaldeRex
             // ignored.
             if (mSelected)
             {
-                if (mGame.mInputController.wasButtonPressed(XNACommon.XNAInputController.XNAInputData.InputDataButtons.Left, (int)(mParentMenu.mActivePadIndex)) ||
-                    mGame.mInputController.wasAnalogInputPressed(XNACommon.XNAInputController.XNAInputData.InputDataAnalogInputs.LEFT_STICK_X, (int)(mParentMenu.mActivePadIndex),-0.2f))
+                if (mGame.mInputController.wasButtonPressed(XNACommon.XNAInputController.XNAInputData.InputDataButtons.DPadLeft, (int)(mParentMenu.mActivePadIndex)) ||
+                    mGame.mInputController.wasAnalogInputPressed(XNACommon.XNAInputController.XNAInputData.InputDataAnalogInputs.LeftThumbstickX, (int)(mParentMenu.mActivePadIndex),-0.2f))
                 {
                     mCurrentOptionIndex--;
                 }
-                else if (mGame.mInputController.wasButtonPressed(XNACommon.XNAInputController.XNAInputData.InputDataButtons.Right, (int)(mParentMenu.mActivePadIndex)) ||
-                    mGame.mInputController.wasAnalogInputPressed(XNACommon.XNAInputController.XNAInputData.InputDataAnalogInputs.LEFT_STICK_X, (int)(mParentMenu.mActivePadIndex), 0.2f))
+                else if (mGame.mInputController.wasButtonPressed(XNACommon.XNAInputController.XNAInputData.InputDataButtons.DPadRight, (int)(mParentMenu.mActivePadIndex)) ||
+                    mGame.mInputController.wasAnalogInputPressed(XNACommon.XNAInputController.XNAInputData.InputDataAnalogInputs.LeftThumbstickX, (int)(mParentMenu.mActivePadIndex), 0.2f))
                 {
                     mCurrentOptionIndex++;
                 }

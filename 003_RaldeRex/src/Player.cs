@@ -5,7 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using XNACommon;
-using GoalComponent360;
+using Goals;
 
 namespace RaldeRex
 {
@@ -1305,9 +1305,9 @@ namespace RaldeRex
             {
                 if (mUseLeftAnalog)
                 {
-                    if (mGame.mInputController.getAnalogValue(XNAInputController.XNAInputData.InputDataAnalogInputs.LeftStickY, mPadIndex) < -mAnalogDeadzone)
+                    if (mGame.mInputController.getAnalogValue(XNAInputController.XNAInputData.InputDataAnalogInputs.LeftThumbstickY, mPadIndex) < -mAnalogDeadzone)
                     {
-                        return mGame.mInputController.getAnalogValue(XNAInputController.XNAInputData.InputDataAnalogInputs.LeftStickY, mPadIndex);
+                        return mGame.mInputController.getAnalogValue(XNAInputController.XNAInputData.InputDataAnalogInputs.LeftThumbstickY, mPadIndex);
                     }
                 } 
                 else
@@ -1324,9 +1324,9 @@ namespace RaldeRex
                 {
                     return -1;
                 }
-                else if (mGame.mInputController.getAnalogValue(XNAInputController.XNAInputData.InputDataAnalogInputs.LeftStickY, mPadIndex) < -mAnalogDeadzone)
+                else if (mGame.mInputController.getAnalogValue(XNAInputController.XNAInputData.InputDataAnalogInputs.LeftThumbstickY, mPadIndex) < -mAnalogDeadzone)
                 {
-                    return mGame.mInputController.getAnalogValue(XNAInputController.XNAInputData.InputDataAnalogInputs.LeftStickY, mPadIndex);
+                    return mGame.mInputController.getAnalogValue(XNAInputController.XNAInputData.InputDataAnalogInputs.LeftThumbstickY, mPadIndex);
                 }
             }
             return 0;
@@ -1349,9 +1349,9 @@ namespace RaldeRex
             {
                 if (mUseLeftAnalog)
                 {
-                    if (mGame.mInputController.getAnalogValue(XNAInputController.XNAInputData.InputDataAnalogInputs.LeftStickY, mPadIndex) > mAnalogDeadzone)
+                    if (mGame.mInputController.getAnalogValue(XNAInputController.XNAInputData.InputDataAnalogInputs.LeftThumbstickY, mPadIndex) > mAnalogDeadzone)
                     {
-                        return mGame.mInputController.getAnalogValue(XNAInputController.XNAInputData.InputDataAnalogInputs.LeftStickY, mPadIndex);
+                        return mGame.mInputController.getAnalogValue(XNAInputController.XNAInputData.InputDataAnalogInputs.LeftThumbstickY, mPadIndex);
                     }
                 }
                 else
@@ -1368,9 +1368,9 @@ namespace RaldeRex
                 {
                     return 1;
                 }
-                else if (mGame.mInputController.getAnalogValue(XNAInputController.XNAInputData.InputDataAnalogInputs.LeftStickY, mPadIndex) > mAnalogDeadzone)
+                else if (mGame.mInputController.getAnalogValue(XNAInputController.XNAInputData.InputDataAnalogInputs.LeftThumbstickY, mPadIndex) > mAnalogDeadzone)
                 {
-                    return mGame.mInputController.getAnalogValue(XNAInputController.XNAInputData.InputDataAnalogInputs.LeftStickY, mPadIndex);
+                    return mGame.mInputController.getAnalogValue(XNAInputController.XNAInputData.InputDataAnalogInputs.LeftThumbstickY, mPadIndex);
                 }
             }
             return 0;

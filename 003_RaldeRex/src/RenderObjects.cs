@@ -221,21 +221,12 @@ namespace RaldeRex
         {
             Console.Out.WriteLine("Starting load thread");
             // The field is set before Start because LoadSequence reads mLoadingThread as soon as
-            // it runs, and the Exiting handler below also uses it.
+            // it runs.
             mLoadingThread = new Thread(LoadSequence);
             mLoadingThread.Priority = ThreadPriority.Normal;
+            // exiting? a background thread ends with the program if it's still alive
+            mLoadingThread.IsBackground = true;
             mLoadingThread.Start();
-
-            // exiting? kill the load thread if it's still alive
-            mGame.Exiting += delegate(object s, EventArgs a)
-            {
-                // The loader thread may already have finished. Only a thread that was created is
-                // aborted on exit.
-                if (mLoadingThread != null)
-                {
-                    mLoadingThread.Abort();
-                }
-            };
         }
 
         /// <summary>
@@ -265,7 +256,9 @@ namespace RaldeRex
             // Runs on the loader thread itself, so mLoadingThread must already be assigned before
             // Start in StartLoad. The affinity call is the Xbox 360 Compact Framework way of
             // pinning this thread to one hardware thread.
+#if XBOX
             mLoadingThread.SetProcessorAffinity(5);
+#endif
 
             ThreadTimer tmr1 = new ThreadTimer();
             System.Threading.TimerCallback callback1 = new System.Threading.TimerCallback(LoadThreadTick);

@@ -79,7 +79,7 @@ namespace RaldeRex
 			{
 				if(instance[i]==null)
 				{
-					instance[i]=SFX.Play();
+					instance[i]=SFX.Play(volume,0,0,false);
 					instance[i].Volume=volume;
 					instance[i].Pan=0;
 					return true;

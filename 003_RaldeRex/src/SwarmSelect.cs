@@ -265,11 +265,11 @@ namespace RaldeRex
                         PlayerIndex lPlayerIndex = (PlayerIndex)i;
                         if (GamePad.GetState(lPlayerIndex).IsConnected)
                         {
-                            mSwarmChoices[i].leftAnalog.X = mGame.mInputController.getAnalogValue(XNAInputController.XNAInputData.InputDataAnalogInputs.INPUT_LEFTX, i);
-                            mSwarmChoices[i].leftAnalog.Y = mGame.mInputController.getAnalogValue(XNAInputController.XNAInputData.InputDataAnalogInputs.INPUT_LEFTY, i);
+                            mSwarmChoices[i].leftAnalog.X = mGame.mInputController.getAnalogValue(XNAInputController.XNAInputData.InputDataAnalogInputs.LeftThumbstickX, i);
+                            mSwarmChoices[i].leftAnalog.Y = mGame.mInputController.getAnalogValue(XNAInputController.XNAInputData.InputDataAnalogInputs.LeftThumbstickY, i);
 
                             mSwarmChoices[i].rightAnalog.X = mGame.mInputController.getAnalogValue(XNAInputController.XNAInputData.InputDataAnalogInputs.INPUT_RIGHTX, i);
-                            mSwarmChoices[i].rightAnalog.Y = mGame.mInputController.getAnalogValue(XNAInputController.XNAInputData.InputDataAnalogInputs.INPUT_RIGHTY, i);
+                            mSwarmChoices[i].rightAnalog.Y = mGame.mInputController.getAnalogValue(XNAInputController.XNAInputData.InputDataAnalogInputs.RightStickY, i);
 
                             mSwarmChoices[i].connected = true;
                         }
@@ -297,7 +297,7 @@ namespace RaldeRex
                     }
 
                     // Only the active player's pad can back out of this screen.
-                    if (mGame.mInputController.wasButtonPressed(XNACommon.XNAInputController.XNAInputData.InputDataButtons.INPUT_BACK, mGame.mActivePlayerIndex))
+                    if (mGame.mInputController.wasButtonPressed(XNACommon.XNAInputController.XNAInputData.InputDataButtons.Back, mGame.mActivePlayerIndex))
                     {
                         if (!mQuittingBack)
                         {

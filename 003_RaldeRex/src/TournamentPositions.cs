@@ -44,7 +44,7 @@ namespace RaldeRex
             if (!mActive)
                 return;
 
-            Microsoft.Xna.Framework.Graphics.Color col = Microsoft.Xna.Framework.Graphics.Color.White;
+            Microsoft.Xna.Framework.Color col = Microsoft.Xna.Framework.Color.White;
             col.A = (byte)(255.0f * getAlphaFraction());
 
             mGame.mSpriteBatch.Begin();
@@ -55,7 +55,7 @@ namespace RaldeRex
 
 			// In a non-swarm tournament race the heading and per-row labels become finishing
 			// places rather than points.
-			if ( Game1.GameMode.GM_TOURNAMENT == mGame.mCurrentGameMode && mGame.mCurrentRaceType != Game1.RaceType.Swarm )
+			if ( Game1.GameMode.Tournament == mGame.mCurrentGameMode && mGame.mCurrentRaceType != Game1.RaceType.Swarm )
                 mod = "Race Results";
 
             mGame.DrawStringWithShadow(mGame.mRenderObjects.mFont, new Microsoft.Xna.Framework.Vector2(mGame.mWindowWidth / 2, 100), mod, col);
@@ -95,7 +95,7 @@ namespace RaldeRex
 
                 string str;
 
-				if ( Game1.GameMode.GM_TOURNAMENT == mGame.mCurrentGameMode && mGame.mCurrentRaceType != Game1.RaceType.Swarm )
+				if ( Game1.GameMode.Tournament == mGame.mCurrentGameMode && mGame.mCurrentRaceType != Game1.RaceType.Swarm )
                 {
                     // Labels run only to 8th; a ninth player would show "1st" again.
                     str = "1st";
@@ -139,7 +139,7 @@ namespace RaldeRex
                     {
                         mGame.mFadeToBlackMenu.FadeToBlack(2, mGame.MoveToNextSwarmRace);
                     }
-                    else if (mCurrentMode == ScreenMode.FinalStandings || Game1.GameMode.GM_TOURNAMENT == mGame.mCurrentGameMode)
+                    else if (mCurrentMode == ScreenMode.FinalStandings || Game1.GameMode.Tournament == mGame.mCurrentGameMode)
                     {
                         mGame.mFadeToBlackMenu.FadeToBlack(2, mGame.TournamentComplete);
                     }
