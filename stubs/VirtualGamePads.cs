@@ -18,6 +18,7 @@ namespace Stubs
         [DllImport(SDL)] static extern IntPtr SDL_JoystickOpen(int deviceIndex);
         [DllImport(SDL)] static extern int SDL_JoystickSetVirtualButton(IntPtr joystick, int button, byte value);
         [DllImport(SDL)] static extern int SDL_JoystickSetVirtualAxis(IntPtr joystick, int axis, short value);
+        [DllImport(SDL)] static extern int SDL_NumJoysticks();
 
         // SDL's game-controller order: A B X Y BACK GUIDE START LEFTSTICK RIGHTSTICK LEFTSHOULDER
         // RIGHTSHOULDER DPAD_UP DPAD_DOWN DPAD_LEFT DPAD_RIGHT.
@@ -39,6 +40,11 @@ namespace Stubs
         /// <summary>Attaches pads until there are lnPads (at most four); they take the next free PlayerIndex.</summary>
         public static void Attach(int lnPads)
         {
+            // A new Game restarts SDL, which drops the pads attached before.
+            if (SDL_NumJoysticks() < sPads.Count)
+            {
+                sPads.Clear();
+            }
             while (sPads.Count < Math.Min(lnPads, 4))
             {
                 int lnDevice = SDL_JoystickAttachVirtual(SDL_JOYSTICK_TYPE_GAMECONTROLLER, 6, 15, 0);

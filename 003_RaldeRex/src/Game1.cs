@@ -188,7 +188,16 @@ namespace RaldeRex
             mMenu.mItemSpacing = 55;
             mMenu.mPlaySFX = true;
             mMenu.mBackValid = false;
-            mMenu.mBackPressedCallback = delegate { mMenu.enable(false); mFadeToBlackMenu.FadeToBlack(0.5f, SignedOut); };
+            // Back leads to the title, except in the first update after enabling, as Menu does for
+            // Start, so the press that closed a screen does not also leave the menu.
+            mMenu.mBackPressedCallback = delegate
+            {
+                if (mMenu.mTimeActive > 0)
+                {
+                    mMenu.enable(false);
+                    mFadeToBlackMenu.FadeToBlack(0.5f, SignedOut);
+                }
+            };
             mMenu.addSingleRaceCallbackButton("Single Race");
             mMenu.addTournamentCallbackButton("Tournament");
             mMenu.addSwarmModeCallbackButton("Swarm Mode");
