@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Graphics;
@@ -38,18 +39,31 @@ namespace RaldeRex.Tests
         }
 
         /// <summary>
-        /// Call before creating a game: gives it a fresh save folder, and clears what MonoGame
-        /// keeps from an earlier game in this process (a GL context it deletes after SDL has
-        /// stopped, a sound system it takes for started, the thread it takes for the UI).
+        /// Call before creating a game: a fresh save folder, and MonoGame reset.
         /// </summary>
         public static string NewGameSession()
+        {
+            ResetMonoGame();
+            return NewSaveFolder();
+        }
+
+        /// <summary>
+        /// Call before creating another game in this process: clears what MonoGame keeps from the
+        /// one before (a GL context it deletes after SDL has stopped, a sound system it takes for
+        /// started and the voices that were playing in it, the thread it takes for the UI).
+        /// </summary>
+        public static void ResetMonoGame()
         {
             ((System.Collections.IList)typeof(GraphicsDevice).GetField("_disposeContexts", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
             FieldInfo lSoundState = typeof(SoundEffect).GetField("_systemState", BindingFlags.NonPublic | BindingFlags.Static);
             lSoundState.SetValue(null, Enum.ToObject(lSoundState.FieldType, 0));
             typeof(Game).Assembly.GetType("Microsoft.Xna.Framework.Threading").GetField("_mainThreadId", BindingFlags.NonPublic | BindingFlags.Static)
                 .SetValue(null, Environment.CurrentManagedThreadId);
-            return NewSaveFolder();
+            Type lPool = typeof(SoundEffect).Assembly.GetType("Microsoft.Xna.Framework.Audio.SoundEffectInstancePool");
+            foreach (string lList in new[] { "_playingInstances", "_pooledInstances" })
+            {
+                ((System.Collections.IList)lPool.GetField(lList, BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
+            }
         }
 
         /// <summary>A fresh folder for the storage device's containers.</summary>
@@ -61,13 +75,13 @@ namespace RaldeRex.Tests
             return lPath;
         }
 
-        public static IEnumerable<object> Until(Func<bool> lCondition, int lnMaxFrames = 60 * 60)
+        public static IEnumerable<object> Until(Func<bool> lCondition, int lnMaxFrames = 60 * 60, [CallerLineNumber] int lnLine = 0)
         {
             for (int i = 0; !lCondition(); i++)
             {
                 if (i > lnMaxFrames)
                 {
-                    throw new TimeoutException("Condition not met in time");
+                    throw new TimeoutException("The wait at line " + lnLine + " ran out of time");
                 }
                 yield return null;
             }

@@ -89,12 +89,21 @@ namespace RaldeRex.Tests
             Assert.Equal(40, Play(LoadTrack("second.xml"), 2), 3);
         }
 
+        /// <summary>
+        /// Playback brings the track near its end, then NumPad9 steps past the last node and
+        /// stays on it; after a rewind NumPad7 steps back to the first node and stays there.
+        /// </summary>
         [Fact]
         public void EditModeStepsToTheLastNodeAndBackToTheFirst()
         {
             NewGameSession();
-            WriteTrack("track.xml", 1);
+            WriteTrack("track.xml", 2.5f);
             CameraTrack lTrack = LoadTrack("track.xml");
+            lTrack.Rewind();
+            for (int i = 0; i < 61; i++)
+            {
+                lTrack.Update(new GameTime(TimeSpan.Zero, TimeSpan.FromSeconds(2.5)), Vector3.Zero, Vector3.Zero);
+            }
             lTrack.SetEditMode(true);
 
             using (PlainGame lGame = new PlainGame())
@@ -104,11 +113,16 @@ namespace RaldeRex.Tests
                 IEnumerable<object> Script()
                 {
                     SetKey(SDLK_KP_9, true);
-                    yield return Step(lTrack, 600);
+                    yield return Step(lTrack, 60);
                     Assert.Equal(6300, lTrack.GetPos().X, 3);
+
+                    lTrack.Rewind();
+                    yield return Step(lTrack, 15);
                     SetKey(SDLK_KP_9, false);
+                    yield return Step(lTrack, 15);
+                    Assert.True(lTrack.GetPos().X >= 100);
                     SetKey(SDLK_KP_7, true);
-                    yield return Step(lTrack, 600);
+                    yield return Step(lTrack, 40);
                     Assert.Equal(0, lTrack.GetPos().X, 3);
                     SetKey(SDLK_KP_7, false);
                 }

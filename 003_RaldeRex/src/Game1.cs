@@ -449,6 +449,17 @@ namespace RaldeRex
             mMenu.enable(false);
             mPauseMenu.enable(false);
 
+            // Formation starts with the pad on the first line, every line in its own place.
+            if (mCurrentRaceType == RaceType.Formation)
+            {
+                for (int i = 0; i < mPlayers.Count; i++)
+                {
+                    mPlayers[i].mHuman = i == 0;
+                    mPlayers[i].mnLineIndex = i;
+                    mPlayers[i].mPlayerIndex = i;
+                    mPlayers[i].mPadIndex = mActivePlayerIndex;
+                }
+            }
             foreach (Player lPlayer in mPlayers)
             {
                 lPlayer.Reset();
@@ -596,9 +607,10 @@ namespace RaldeRex
             mCurrentRaceType = RaceType.Attract;
             mTournamentIndex = 0;
             mTournamentRaceNumber = mRand.Next(mNumTournamentRaces);
-            foreach (Player lPlayer in mPlayers)
+            for (int i = 0; i < mPlayers.Count; i++)
             {
-                lPlayer.mHuman = false;
+                mPlayers[i].mHuman = false;
+                mPlayers[i].mPlayerIndex = i;
             }
             StartGame();
         }
@@ -647,12 +659,6 @@ namespace RaldeRex
         {
             mCurrentGameMode = GameMode.SingleRace;
             mCurrentRaceType = RaceType.Formation;
-            for (int i = 0; i < mPlayers.Count; i++)
-            {
-                mPlayers[i].mHuman = i == 0;
-                mPlayers[i].mnLineIndex = i;
-                mPlayers[i].mPadIndex = mActivePlayerIndex;
-            }
             StartGame();
         }
 
@@ -774,6 +780,7 @@ namespace RaldeRex
 
             for (int i = 0; i < mPlayers.Count; i++)
             {
+                mPlayers[i].mPlayerIndex = i;
                 mPlayers[i].mnLineIndex = laLines[i];
                 mPlayers[i].mColor = laLineColours[laLines[i]];
                 mPlayers[i].mHuman = i < laPads.Count;
