@@ -405,7 +405,17 @@ namespace RaldeRex
                 return;
             }
 
+            // The human's race joins the music: hi-hats while boosting, a crash while hitting a wall,
+            // extra drums in first place.
             mRenderObjects.mSFXKick.Play(1.0f);
+            if (mbHumanBoosting)
+            {
+                mRenderObjects.mHiHatOpen.Play(0.8f);
+            }
+            if (mbHumanCrashing)
+            {
+                mRenderObjects.mCrash.Play(0.8f);
+            }
             if (mnBeats == 0)
             {
                 mRenderObjects.mBackingSynth[mnMeasures % mRenderObjects.mBackingSynth.Length].Play(0.8f);
