@@ -185,7 +185,8 @@ namespace RaldeRex
         private void SetUpAfterLoad()
         {
             mMenu = new Menu(this, "", false);
-            mMenu.mItemSpacing = 55;
+            mMenu.mItemSpacing = 50;
+            mMenu.mMenuYOffset = 40;
             mMenu.mPlaySFX = true;
             mMenu.mBackValid = false;
             // Back leads to the title, except in the first update after enabling, as Menu does for
@@ -965,13 +966,6 @@ namespace RaldeRex
                 mSpriteBatch.End();
             }
 
-            if (mMenu.mEnabled)
-            {
-                mSpriteBatch.Begin();
-                mSpriteBatch.Draw(mRenderObjects.mLogoTexture, new Vector2(130, 120), null, Color.White, 0, Vector2.Zero, 2.0f, SpriteEffects.None, 0);
-                mSpriteBatch.End();
-            }
-
             mParticleSystem.Draw();
             mOSDParticleSystem.Draw();
 
@@ -983,6 +977,12 @@ namespace RaldeRex
             mTournamentPositions.Draw(lrTimeStep);
 
             mMenu.Draw();
+            if (mMenu.mEnabled)
+            {
+                mSpriteBatch.Begin();
+                mSpriteBatch.Draw(mRenderObjects.mLogoTexture, new Vector2(130, 120), null, Color.White, 0, Vector2.Zero, 2.0f, SpriteEffects.None, 0);
+                mSpriteBatch.End();
+            }
             mPauseMenu.Draw();
             mFadeToBlackMenu.Draw();
 
