@@ -1,6 +1,7 @@
 // Stand-in for Xbox 360 pads where none is plugged in: SDL virtual joysticks, attached in this
-// process to the SDL that MonoGame loaded, so GamePad reads them as connected pads. Create the
-// Game first (it starts SDL); a change is seen once the game's loop has pumped SDL's events.
+// process to the SDL that MonoGame loaded, so GamePad reads them as connected pads; and key
+// presses queued as SDL events, for Keyboard. Create the Game first (it starts SDL); a change is
+// seen once the game's loop has pumped SDL's events.
 using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
@@ -19,6 +20,7 @@ namespace Stubs
         [DllImport(SDL)] static extern int SDL_JoystickSetVirtualButton(IntPtr joystick, int button, byte value);
         [DllImport(SDL)] static extern int SDL_JoystickSetVirtualAxis(IntPtr joystick, int axis, short value);
         [DllImport(SDL)] static extern int SDL_NumJoysticks();
+        [DllImport(SDL)] static extern int SDL_PushEvent(byte[] sdlEvent);
 
         // SDL's game-controller order: A B X Y BACK GUIDE START LEFTSTICK RIGHTSTICK LEFTSHOULDER
         // RIGHTSHOULDER DPAD_UP DPAD_DOWN DPAD_LEFT DPAD_RIGHT.
@@ -54,6 +56,18 @@ namespace Stubs
                 }
                 sPads.Add(SDL_JoystickOpen(lnDevice));
             }
+        }
+
+        /// <summary>Queues a key going down or up, by its SDL keycode.</summary>
+        public static void SetKey(int lnSdlKeycode, bool lbDown)
+        {
+            // SDL_KeyboardEvent: type (SDL_KEYDOWN or SDL_KEYUP), timestamp, window, state, repeat,
+            // two padding bytes, then the key's scancode and keycode.
+            byte[] laEvent = new byte[56];
+            BitConverter.GetBytes(lbDown ? 0x300 : 0x301).CopyTo(laEvent, 0);
+            laEvent[12] = (byte)(lbDown ? 1 : 0);
+            BitConverter.GetBytes(lnSdlKeycode).CopyTo(laEvent, 20);
+            SDL_PushEvent(laEvent);
         }
 
         public static void SetButton(int lnPad, Buttons lButton, bool lbDown)

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using System.Runtime.CompilerServices;
-using System.Runtime.InteropServices;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework;
@@ -93,18 +92,6 @@ namespace RaldeRex.Tests
             {
                 yield return null;
             }
-        }
-
-        [DllImport("libSDL2-2.0.so.0")] static extern int SDL_PushEvent(byte[] sdlEvent);
-
-        /// <summary>Queues an SDL key event (an SDL keycode), which the game's loop hands to Keyboard.</summary>
-        public static void SetKey(int lnSdlKeycode, bool lbDown)
-        {
-            byte[] laEvent = new byte[56];
-            BitConverter.GetBytes(lbDown ? 0x300 : 0x301).CopyTo(laEvent, 0);
-            laEvent[12] = (byte)(lbDown ? 1 : 0);
-            BitConverter.GetBytes(lnSdlKeycode).CopyTo(laEvent, 20);
-            SDL_PushEvent(laEvent);
         }
 
         /// <summary>A game with nothing in it but a graphics device.</summary>

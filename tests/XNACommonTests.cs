@@ -112,19 +112,19 @@ namespace RaldeRex.Tests
 
                 IEnumerable<object> Script()
                 {
-                    SetKey(SDLK_KP_9, true);
+                    VirtualGamePads.SetKey(SDLK_KP_9, true);
                     yield return Step(lTrack, 60);
                     Assert.Equal(6300, lTrack.GetPos().X, 3);
 
                     lTrack.Rewind();
                     yield return Step(lTrack, 15);
-                    SetKey(SDLK_KP_9, false);
+                    VirtualGamePads.SetKey(SDLK_KP_9, false);
                     yield return Step(lTrack, 15);
                     Assert.True(lTrack.GetPos().X >= 100);
-                    SetKey(SDLK_KP_7, true);
+                    VirtualGamePads.SetKey(SDLK_KP_7, true);
                     yield return Step(lTrack, 40);
                     Assert.Equal(0, lTrack.GetPos().X, 3);
-                    SetKey(SDLK_KP_7, false);
+                    VirtualGamePads.SetKey(SDLK_KP_7, false);
                 }
             }
         }

@@ -1,12 +1,13 @@
 // Example of the XNACommon jobs the game itself does not use, on input the example makes:
 // an INI file read, changed and written; a particle's motion; and a camera track edited with
-// the keys it reads (pressed here by the example through SDL), saved, played and loaded back.
+// the keys it reads (pressed here by the example through the stand-in's SDL key events), saved,
+// played and loaded back.
 using System;
 using System.IO;
-using System.Runtime.InteropServices;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Storage;
+using Stubs;
 using XNACommon;
 
 namespace XNACommonExample
@@ -15,8 +16,6 @@ namespace XNACommonExample
     {
         const int SDLK_P = 112;
         const int SDLK_W = 119;
-
-        [DllImport("libSDL2-2.0.so.0")] static extern int SDL_PushEvent(byte[] sdlEvent);
 
         GraphicsDeviceManager mGraphics;
         SpriteBatch mSpriteBatch;
@@ -83,30 +82,21 @@ namespace XNACommonExample
             }
         }
 
-        static void SetKey(int lnSdlKeycode, bool lbDown)
-        {
-            byte[] laEvent = new byte[56];
-            BitConverter.GetBytes(lbDown ? 0x300 : 0x301).CopyTo(laEvent, 0);
-            laEvent[12] = (byte)(lbDown ? 1 : 0);
-            BitConverter.GetBytes(lnSdlKeycode).CopyTo(laEvent, 20);
-            SDL_PushEvent(laEvent);
-        }
-
         protected override void Update(GameTime gameTime)
         {
             mnFrame++;
             if (mnFrame == 1)
             {
-                SetKey(SDLK_W, true);
+                VirtualGamePads.SetKey(SDLK_W, true);
             }
             else if (mnFrame == 31)
             {
-                SetKey(SDLK_W, false);
-                SetKey(SDLK_P, true);
+                VirtualGamePads.SetKey(SDLK_W, false);
+                VirtualGamePads.SetKey(SDLK_P, true);
             }
             else if (mnFrame == 32)
             {
-                SetKey(SDLK_P, false);
+                VirtualGamePads.SetKey(SDLK_P, false);
             }
             else if (mnFrame == 40)
             {
