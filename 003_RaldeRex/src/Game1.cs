@@ -605,7 +605,6 @@ namespace RaldeRex
                 foreach (Player lPlayer in mPlayers)
                 {
                     lPlayer.mHuman = lPlayer.mnLineIndex == mActiveFormationModeLine;
-                    lPlayer.mPadIndex = mActivePlayerIndex;
                 }
             }
         }
