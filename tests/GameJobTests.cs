@@ -129,6 +129,8 @@ namespace RaldeRex.Tests
                 Assert.Equal(0, lGame.mHighScores.GetGlobalPosition(Gamertag, 1));
                 Assert.Equal((int)lHuman.mFinalRaceTime, lGame.mHighScores.getHighScore(0, 1).Score);
 
+                // B turns from the results to the track's leaderboard; Start carries on from either.
+                yield return Press(0, Buttons.B);
                 yield return Press(0, Buttons.Start);
                 yield return Until(() => lGame.mMenu.mEnabled);
                 Assert.False(lGame.mRaceStarted);

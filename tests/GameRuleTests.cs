@@ -96,6 +96,27 @@ namespace RaldeRex.Tests
         }
 
         [Fact]
+        public void QuantisedSoundsWaitForTheNextSixteenthOfTheBeat()
+        {
+            PlayGame(Script);
+
+            IEnumerable<object> Script(Game1 lGame)
+            {
+                yield return ToMainMenu(lGame);
+                yield return Until(() => lGame.mnBeats == 0);
+                yield return Until(() => lGame.mnBeats == 1);
+                SFXInstance lSound = new SFXInstance(lGame.mRenderObjects.mSnare.SFX, 1);
+                lGame.RequestQuantisedSound(lSound, 1.0f, 0);
+                Assert.Null(lSound.instance[0]);
+                yield return Until(() => lGame.mnBeats == 2);
+                Assert.NotNull(lSound.instance[0]);
+                Assert.True(lGame.mrNormalisedKick < 0.75f);
+                yield return Until(() => lGame.mnBeats == 4);
+                Assert.True(lGame.mrNormalisedKick > 0.75f);
+            }
+        }
+
+        [Fact]
         public void OnlyAHumanLeadingTheFinalStandingsUnlocksTheNextTournament()
         {
             PlayGame(Script);
