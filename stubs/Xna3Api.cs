@@ -16,6 +16,22 @@ namespace Microsoft.Xna.Framework.Graphics
         SaveState
     }
 
+    /// <summary>
+    /// XNA 3.1's SpriteBatch, whose Begin() blended as SpriteBlendMode.AlphaBlend: not premultiplied,
+    /// so a colour whose alpha alone is lowered fades.
+    /// </summary>
+    public class Xna3SpriteBatch : SpriteBatch
+    {
+        public Xna3SpriteBatch(GraphicsDevice graphicsDevice) : base(graphicsDevice)
+        {
+        }
+
+        public new void Begin()
+        {
+            Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
+        }
+    }
+
     public static class SpriteBatchXna3
     {
         /// <summary>XNA 3.1's Begin(blend, sort, save state); XNA 4 restores no state, so the last is moot.</summary>

@@ -227,6 +227,14 @@ namespace RaldeRex.Tests
                 yield return PauseAndChoose(lGame, 2);
                 yield return Until(() => lGame.mMenu.mEnabled);
                 Assert.False(lGame.mRaceStarted || lGame.mRaceStartRequired);
+
+                // Once the fade back from black is over, the closed pause menu is still drawn for
+                // up to 3 s, faded out: none of the red "Quit Race" shows where it stood.
+                yield return Until(() => !lGame.mPauseMenu.mFadingFromBlack);
+                Assert.True(lGame.mPauseMenu.mTimeInactive < 3.0f);
+                Color[] laPixels = new Color[400 * 80];
+                lGame.GraphicsDevice.GetBackBufferData(new Rectangle(440, 380, 400, 80), laPixels, 0, laPixels.Length);
+                Assert.DoesNotContain(laPixels, lPixel => lPixel.R > 180 && lPixel.G < 60 && lPixel.B < 60);
             }
         }
 

@@ -48,7 +48,7 @@ namespace RaldeRex
         const float V_RACE_END_DELAY = 2.0f;
 
         public GraphicsDeviceManager mGraphics;
-        public SpriteBatch mSpriteBatch;
+        public Xna3SpriteBatch mSpriteBatch;
         public Random mRand = new Random();
         public int mWindowWidth = 1280;
         public int mWindowHeight = 720;
@@ -139,7 +139,7 @@ namespace RaldeRex
 
         protected override void LoadContent()
         {
-            mSpriteBatch = new SpriteBatch(GraphicsDevice);
+            mSpriteBatch = new Xna3SpriteBatch(GraphicsDevice);
 
             mInputController = new InputController();
             mParticleSystem = new ParticleSystem();
