@@ -1,5 +1,7 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using Microsoft.Xna.Framework.GamerServices;
 using Xunit;
 using static RaldeRex.Tests.GameJobTests;
@@ -53,6 +55,25 @@ namespace RaldeRex.Tests
                 Assert.Equal(0, lFifth.mRacePosition);
                 Assert.Equal(8, lSixth.mTournamentPoints);
                 Assert.True(lGame.mPlayers[0].mRacePosition >= 2);
+            }
+        }
+
+        [Fact]
+        public void AnAIRacerSteersTowardsTheWaypointItTakesAsItsNext()
+        {
+            PlayGame(Script);
+
+            IEnumerable<object> Script(Game1 lGame)
+            {
+                yield return ToMainMenu(lGame);
+                yield return ToRace(lGame, 0, 0);
+                Player lRacer = lGame.mPlayers[4];
+                FieldInfo lNextWaypoint = typeof(Player).GetField("mNextWaypoint", BindingFlags.NonPublic | BindingFlags.Instance);
+                yield return Until(() => lNextWaypoint.GetValue(lRacer) != null, 60);
+                AIController.AIWaypoint lWaypoint = (AIController.AIWaypoint)lNextWaypoint.GetValue(lRacer);
+                float lrGap = Math.Abs(lWaypoint.mPosition.Y - lRacer.mPosition.Y);
+                yield return Frames(30);
+                Assert.True(Math.Abs(lWaypoint.mPosition.Y - lRacer.mPosition.Y) < lrGap);
             }
         }
 
