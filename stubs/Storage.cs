@@ -7,8 +7,8 @@ namespace Microsoft.Xna.Framework.Storage
 {
     public class StorageDevice
     {
-        /// <summary>The folder that holds every container.</summary>
-        internal static string sRootPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "SavedGames");
+        /// <summary>The folder that holds every container; ~/.local/share is made where an account lacks it.</summary>
+        internal static string sRootPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create), "SavedGames");
 
         public StorageContainer OpenContainer(string titleName)
         {

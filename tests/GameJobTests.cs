@@ -286,6 +286,12 @@ namespace RaldeRex.Tests
                 VirtualGamePads.SetButton(0, Buttons.DPadUp, false);
                 yield return Until(() => lGame.mActiveFormationModeLine == 1, 60 * 10);
                 Assert.True(!lGame.mPlayers[0].mHuman && lGame.mPlayers[1].mHuman);
+                // A line the pad has not steered yet holds its height: no track waypoints here.
+                Assert.Equal(350 + 10 * 7, lGame.mPlayers[7].mPosition.Y);
+                // The speed bar at the bottom left is drawn for the line the pad steers now.
+                Color[] laSpeedBar = new Color[1];
+                lGame.GraphicsDevice.GetBackBufferData(new Rectangle(41, lGame.mWindowHeight - 45, 1, 1), laSpeedBar, 0, 1);
+                Assert.Equal(lGame.mPlayers[1].mColor, laSpeedBar[0]);
 
                 // Line 0 now replays its recording: it rises again as it did under the pad.
                 float lrY = lGame.mPlayers[0].mPosition.Y;

@@ -477,7 +477,15 @@ namespace RaldeRex
             }
             mNumHumanPlayersThisRace = mPlayers.Count(lPlayer => lPlayer.mHuman);
 
-            mAIController.LoadWaypoints(V_NUM_LAPS);
+            // The blank formation map has no waypoints: its lines steer only as the pad did.
+            if (mCurrentRaceType == RaceType.Formation)
+            {
+                mAIController.ClearWayPoints();
+            }
+            else
+            {
+                mAIController.LoadWaypoints(V_NUM_LAPS);
+            }
             mParticleSystem.reset();
 
             mGameTimer = 0;
@@ -1042,7 +1050,8 @@ namespace RaldeRex
                 DrawStringWithShadow(mRenderObjects.mFont, new Vector2(mWindowWidth / 2, mWindowHeight / 2), mnCountdown.ToString(), Color.White, 3.0f, true);
             }
 
-            Player lHuman = mPlayers[0];
+            // The pad's racer: player 0, or in formation mode the line it steers now.
+            Player lHuman = mPlayers[mActiveFormationModeLine];
             if (mCurrentRaceType != RaceType.Attract && lHuman.mHuman)
             {
                 string[] laPlaces = { "1st", "2nd", "3rd", "4th", "5th", "6th", "7th", "8th" };
