@@ -73,15 +73,6 @@ namespace RaldeRex.Tests
             yield return ChooseMenuItem(lnItem);
         }
 
-        /// <summary>
-        /// A screen that fades back from black ignores a back press until the fade is over.
-        /// </summary>
-        static IEnumerable<object> BackOnceFadedIn(Game1 lGame)
-        {
-            yield return Until(() => !lGame.mFadeToBlackMenu.mFadingFromBlack);
-            yield return Press(0, Buttons.B);
-        }
-
         [Fact]
         public void StartLoadsEveryAssetShowsTheTitleAndPressStartOpensTheMenu()
         {
@@ -322,7 +313,9 @@ namespace RaldeRex.Tests
 
                 yield return Press(0, Buttons.B);
                 yield return Until(() => lGame.mLevelSelect.mActive);
-                yield return BackOnceFadedIn(lGame);
+                // Pressed while Track Select still fades in, the back waits for the fade-in.
+                Assert.True(lGame.mFadeToBlackMenu.mFadingFromBlack);
+                yield return Press(0, Buttons.B);
                 yield return Until(() => lGame.mMenu.mEnabled);
             }
         }
@@ -421,7 +414,7 @@ namespace RaldeRex.Tests
                 yield return Frames(70);
                 yield return Press(0, Buttons.B);
                 yield return Until(() => lGame.mLevelSelect.mActive);
-                yield return BackOnceFadedIn(lGame);
+                yield return Press(0, Buttons.B);
                 yield return Until(() => lGame.mMenu.mEnabled);
 
                 yield return ChooseMenuItem(QUIT);

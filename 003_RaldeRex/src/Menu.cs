@@ -124,13 +124,16 @@ namespace RaldeRex
         }
 
         /// <summary>
-        /// Ignored while any fade is running, so the callback of an in-progress fade is never
-        /// replaced.
+        /// Ignored while a fade to black is running or waiting, so its callback is never
+        /// replaced. Requested during a fade-in, it starts once the fade-in has finished; the
+        /// timer is rescaled to the new duration so the darkness does not jump.
         /// </summary>
         public void FadeToBlack(float duration, Game1.VoidCallback callbackOnceFaded)
         {
-            if (!mFadingToBlack && !mFadingFromBlack)
+            if (!mFadingToBlack)
             {
+                if (mFadingFromBlack)
+                    mFadeToBlackTimer *= duration / mFadeToBlackDuration;
                 mFadingToBlack = true;
                 mFadeToBlackDuration = duration;
                 mCallbackOnceFaded = callbackOnceFaded;
@@ -186,8 +189,7 @@ namespace RaldeRex
         public void Update(float timeStep)
         {
             // Fading from black takes priority, so a fade-to-black requested during a fade-in
-            // waits until the fade-in has finished, which FadeToBlack enforces by ignoring the
-            // request.
+            // waits until the fade-in has finished.
             if (mFadingFromBlack)
             {
                 mFadeToBlackTimer -= timeStep;
