@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Xml.Serialization;
 using Microsoft.Xna.Framework;
@@ -53,7 +54,7 @@ namespace RaldeRex.Tests
         }
 
         [Fact]
-        public void PlaybackLerpsAlongASegmentThenMovesToTheNextNode()
+        public void PlaybackLerpsAlongASegmentThenMovesToTheNextNodeAndStopsOnTheLast()
         {
             NewSaveFolder();
             WriteTrack("track.xml", 10);
@@ -61,6 +62,7 @@ namespace RaldeRex.Tests
 
             Assert.Equal(40, Play(lTrack, 2), 3);
             Assert.Equal(120, Play(lTrack, 2), 3);
+            Assert.Equal(6300, Play(lTrack, 200), 3);
         }
 
         [Fact]
@@ -87,11 +89,13 @@ namespace RaldeRex.Tests
             lTrack.SaveToDisk();
 
             Assert.Equal(40, Play(LoadTrack("second.xml"), 2), 3);
+            Assert.Equal(-200, LoadTrack("unsaved.xml").GetPos().Z);
         }
 
         /// <summary>
         /// Playback brings the track near its end, then NumPad9 steps past the last node and
         /// stays on it; after a rewind NumPad7 steps back to the first node and stays there.
+        /// Play after editing goes on from the node that editing left.
         /// </summary>
         [Fact]
         public void EditModeStepsToTheLastNodeAndBackToTheFirst()
@@ -125,6 +129,19 @@ namespace RaldeRex.Tests
                     yield return Step(lTrack, 40);
                     Assert.Equal(0, lTrack.GetPos().X, 3);
                     VirtualGamePads.SetKey(SDLK_KP_7, false);
+
+                    // A second of play, a step on to node 1 in edit mode, then play on from there.
+                    lTrack.SetEditMode(false);
+                    yield return Step(lTrack, 60);
+                    lTrack.SetEditMode(true);
+                    VirtualGamePads.SetKey(SDLK_KP_9, true);
+                    yield return Step(lTrack, 3);
+                    VirtualGamePads.SetKey(SDLK_KP_9, false);
+                    yield return Step(lTrack, 20);
+                    Assert.Equal(100, lTrack.GetPos().X, 3);
+                    lTrack.SetEditMode(false);
+                    yield return Step(lTrack, 120);
+                    Assert.InRange(lTrack.GetPos().X, 175, 180);
                 }
             }
         }
@@ -151,13 +168,15 @@ namespace RaldeRex.Tests
         [Fact]
         public void ReadsEachValueTypeOfTheCurrentSection()
         {
-            XNAIni lIni = new XNAIni(WriteIni("; settings\n[game]\nlives=3\nspeed=1.5\nprecise=2.25\nname=Ralde Rex\nfast=true\nslow=True\n[other]\nlives=9\n"));
+            XNAIni lIni = new XNAIni(WriteIni("; settings\n[game]\nlives=3\nspeed=1.5\nprecise=2.25\nname=Ralde Rex\nfast=true\nslow=True\nmotto= 'beat # one'\nsaid=\"go; go\"\n[other]\nlives=9\n"));
             lIni.SetSection("game");
 
             Assert.Equal(3, lIni.GetInteger("lives", 0));
             Assert.Equal(1.5f, lIni.GetFloat("speed", 0));
             Assert.Equal(2.25, lIni.GetDouble("precise", 0));
             Assert.Equal("Ralde Rex", lIni.GetString("name", null));
+            Assert.Equal("beat # one", lIni.GetString("motto", null));
+            Assert.Equal("go; go", lIni.GetString("said", null));
             Assert.True(lIni.GetBoolean("fast", false));
             Assert.False(lIni.GetBoolean("slow", true));
             Assert.Equal(7, lIni.GetInteger("missing", 7));
@@ -183,6 +202,9 @@ namespace RaldeRex.Tests
         {
             string lName = "test-" + Guid.NewGuid() + ".ini";
             XNAIni lIni = new XNAIni(lName, false);
+            // Written where a comma is the decimal separator, read back the same.
+            CultureInfo lCulture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
             lIni.AddSection("a");
             lIni.SetInteger("lives", 3);
             lIni.SetBoolean("fast", true);
@@ -190,6 +212,7 @@ namespace RaldeRex.Tests
             lIni.SetString("name", "Rex");
             lIni.SetDouble("precise", 2.25);
             lIni.WriteToDisk();
+            CultureInfo.CurrentCulture = lCulture;
 
             XNAIni lRead = new XNAIni(lName);
             lRead.SetSection("a");

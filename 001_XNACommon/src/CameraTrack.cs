@@ -41,8 +41,8 @@ namespace XNACommon
         public float mrGraphicsY;
 
         /// <summary>
-        /// Seconds since the start of the track. In edit mode it is clamped to the range 0 to
-        /// mrTotalTime.
+        /// Seconds since the start of the track. It stops at mrTotalTime, and in edit mode it is
+        /// clamped to the range 0 to mrTotalTime.
         /// </summary>
         float mrTrackTime;
         public float mrTotalTime;
@@ -83,12 +83,14 @@ namespace XNACommon
         StorageDevice mDevice;
 
         /// <summary>
-        /// Externally turn edit mode on and off - done by deug menu on edit track
+        /// Externally turn edit mode on and off - done by deug menu on edit track. The countdown to
+        /// the next node is taken again from the track time, which editing may have moved.
         /// </summary>
         /// <param name="lbEditMode"></param>
         public void SetEditMode(bool lbEditMode)
         {
             mbInEditMode = lbEditMode;
+            mrTimeUntilNextNode = mTrackData.maNodes[mnCurrentNode + 1].mTime - mrTrackTime;
         }
 
         /// <summary>
@@ -196,8 +198,8 @@ namespace XNACommon
             // The font asset must exist under this name in the content project, or Render has
             // nothing to draw with.
             mFont = mContent.Load<SpriteFont>("Courier New");
-            // This replaces the default nodes that Init built. Init must run before Load, since
-            // the storage device is set there.
+            // A saved track replaces the default nodes that Init built. Init must run before Load,
+            // since the storage device is set there.
             LoadFromDisk();
         }
 
@@ -206,29 +208,38 @@ namespace XNACommon
         {
             // Saving and loading both open the same container name, so the two always use the same
             // folder.
-            StorageContainer _container = mDevice.OpenContainer("X-Fighter");
-            string filename = Path.Combine(_container.Path, mCameraTrackFileName);
-                
+            using (StorageContainer _container = mDevice.OpenContainer("X-Fighter"))
+            {
+                string filename = Path.Combine(_container.Path, mCameraTrackFileName);
 
-            // FileMode.Create truncates any existing file, so each save fully replaces the
-            // previous track.
-            FileStream file = File.Open(filename, FileMode.Create);
-            XmlSerializer serializer = new XmlSerializer(typeof(CameraTrackData));
-            serializer.Serialize(file, mTrackData);
-            file.Close();
+                // FileMode.Create truncates any existing file, so each save fully replaces the
+                // previous track.
+                using (FileStream file = File.Open(filename, FileMode.Create))
+                {
+                    XmlSerializer serializer = new XmlSerializer(typeof(CameraTrackData));
+                    serializer.Serialize(file, mTrackData);
+                }
+            }
         }
 
         public void LoadFromDisk()
         {
-            StorageContainer _container = mDevice.OpenContainer("X-Fighter");
-            string filename = Path.Combine(_container.Path, mCameraTrackFileName);
+            using (StorageContainer _container = mDevice.OpenContainer("X-Fighter"))
+            {
+                string filename = Path.Combine(_container.Path, mCameraTrackFileName);
 
-            // OpenOrCreate makes an empty file when none exists. Deserialize then has no XML to
-            // read and throws, so a track file has to be saved first.
-            FileStream file = File.Open(filename, FileMode.OpenOrCreate);
-            XmlSerializer serializer = new XmlSerializer(typeof(CameraTrackData));
-            mTrackData = ((CameraTrackData)(serializer.Deserialize(file)));
-            file.Close();
+                // Until a track file is saved, the track keeps the nodes it has.
+                if (!File.Exists(filename))
+                {
+                    return;
+                }
+
+                using (FileStream file = File.Open(filename, FileMode.Open))
+                {
+                    XmlSerializer serializer = new XmlSerializer(typeof(CameraTrackData));
+                    mTrackData = ((CameraTrackData)(serializer.Deserialize(file)));
+                }
+            }
         }
 
 
@@ -258,9 +269,10 @@ namespace XNACommon
 
                 float lrScale;
 
-                // Converts track seconds to screen pixels. With width 1280 and total 630 the scale
-                // is about 20.3, so node 1 at 10 seconds is drawn near x 203.
-                lrScale = (mrGraphicsX * 10) / mrTotalTime;
+                // Converts track seconds to screen pixels, so the whole track spans the screen width.
+                // With width 1280 and total 630 the scale is about 2.03, so node 1 at 10 seconds is
+                // drawn near x 20.
+                lrScale = mrGraphicsX / mrTotalTime;
 
                 // Draw Timeline
                 for (int i = 0; i < 96; i++)
@@ -384,6 +396,11 @@ namespace XNACommon
                 }
 
                 mrTrackTime += (float)gameTime.ElapsedGameTime.TotalSeconds;
+                // Play stops at the end of the track, on the last node.
+                if (mrTrackTime >= mrTotalTime)
+                {
+                    mrTrackTime = mrTotalTime;
+                }
             }
 
             if (mbInEditMode)
@@ -537,13 +554,13 @@ namespace XNACommon
                 ks = Keyboard.GetState();
                 if (ks.IsKeyDown(Keys.PageDown))
                 {
-                    mTrackData.maNodes[mnCurrentNode].mTarget.Z += 1.0f;
+                    mTrackData.maNodes[mnCurrentNode].mTarget.Y -= 1.0f;
                 }
 
                 ks = Keyboard.GetState();
                 if (ks.IsKeyDown(Keys.PageUp))
                 {
-                    mTrackData.maNodes[mnCurrentNode].mTarget.Z -= 1.0f;
+                    mTrackData.maNodes[mnCurrentNode].mTarget.Y += 1.0f;
                 }
 
                 ks = Keyboard.GetState();
@@ -580,17 +597,23 @@ namespace XNACommon
 
 
         /// <summary>
-        /// There is no end-of-track check, so during playback the index passes the last node and
-        /// the array lookup throws.
+        /// The last node is reached as the end of the last segment, so play stays on that segment
+        /// once it has begun.
         /// </summary>
         public void MoveToNextNode()
         {
+            if (mnNextNode == mnNumNodes - 1)
+            {
+                return;
+            }
+
             mnNextNode++;
             mnCurrentNode++;
 
-            // The countdown is the length of the new segment. For the default nodes that is always
+            // The length of the new segment is added to the countdown, so the time by which the
+            // last frame overran the node is carried over. For the default nodes that is always
             // 10 seconds.
-            mrTimeUntilNextNode = mTrackData.maNodes[mnNextNode].mTime - mTrackData.maNodes[mnCurrentNode].mTime;
+            mrTimeUntilNextNode += mTrackData.maNodes[mnNextNode].mTime - mTrackData.maNodes[mnCurrentNode].mTime;
 
             UpdateCamera(0.0f);
         }

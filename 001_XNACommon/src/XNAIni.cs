@@ -25,8 +25,8 @@ namespace XNACommon
 
         public XNAIni(string filename, bool readonload)
         {
-            // Numbers are parsed with a fixed culture, so "1.5" reads the same on every machine
-            // locale.
+            // Numbers are written and parsed with a fixed culture, so "1.5" reads the same on every
+            // machine locale.
             ci = new CultureInfo("en-US");
             dict = new StringDictionary();
             this.filename = filename;
@@ -84,7 +84,10 @@ namespace XNACommon
             {
                 throw new XNAIniException("Could not read data from ini file: " + filename, ex);
             }
-            file.Close();            
+            finally
+            {
+                file.Close();
+            }
         }
         public void AddSection(string sectionname)
         {
@@ -147,9 +150,9 @@ namespace XNACommon
                 throw new XNAIniException("No section set");
             string keyval = currentsection + HEADER_SEPARATOR + key;            
             if (dict.ContainsKey(keyval))
-                dict[keyval] = value+"";
+                dict[keyval] = value.ToString(ci);
             else
-                dict.Add(keyval, value+"");            
+                dict.Add(keyval, value.ToString(ci));            
         }
 
         public float GetFloat(string key, float defaultvalue)
@@ -180,9 +183,9 @@ namespace XNACommon
                 throw new XNAIniException("No section set");
             string keyval = currentsection + HEADER_SEPARATOR + key;            
             if (dict.ContainsKey(keyval))
-                dict[keyval] = value + "";
+                dict[keyval] = value.ToString(ci);
             else
-                dict.Add(keyval, value + "");            
+                dict.Add(keyval, value.ToString(ci));            
         }
 
         public double GetDouble(string key, double defaultvalue)
@@ -214,9 +217,9 @@ namespace XNACommon
                 throw new XNAIniException("No section set");
             string keyval = currentsection + HEADER_SEPARATOR + key;            
             if (dict.ContainsKey(keyval))
-                dict[keyval] = value + "";
+                dict[keyval] = value.ToString(ci);
             else
-                dict.Add(keyval, value + "");
+                dict.Add(keyval, value.ToString(ci));
         }
 
         public string GetString(string key, string defaultvalue)
@@ -332,10 +335,10 @@ namespace XNACommon
             Regex sectionregex = new Regex("^\\[([^\\]]+)\\]");
             //standard value with no white space, end of line comment or hash
             Regex normalvalueregex = new Regex("^([^;#]+?)=([^;#]+)");
-            //single quote with white space, end of line comment or hash
-            Regex singlevalueregex = new Regex("^([^;#]+?)=\\s+'([^']+)'");
-            //double quote white space
-            Regex doublevalueregex = new Regex("^([^;#]+?)=\\s+\"([^\"]+)\"");
+            //single quote, may hold white space, end of line comment or hash
+            Regex singlevalueregex = new Regex("^([^;#]+?)=\\s*'([^']+)'");
+            //double quote, likewise
+            Regex doublevalueregex = new Regex("^([^;#]+?)=\\s*\"([^\"]+)\"");
             while ((line = reader.ReadLine()) != null)
             {
                 line = line.Trim();
@@ -352,14 +355,14 @@ namespace XNACommon
                 }
                 else
                 {
-                    //content of some kind
-                    MatchCollection mc = normalvalueregex.Matches(line);
+                    //content of some kind; a quoted value is taken whole, without its quotes
+                    MatchCollection mc = singlevalueregex.Matches(line);
                     if (mc.Count == 0)
                     {
-                        mc = singlevalueregex.Matches(line);
+                        mc = doublevalueregex.Matches(line);
                         if (mc.Count == 0)
                         {
-                            mc = doublevalueregex.Matches(line);
+                            mc = normalvalueregex.Matches(line);
                         }
                     }
                     if (mc.Count != 0)
