@@ -163,7 +163,6 @@ namespace RaldeRex.Tests
                 File.Move(lFolder + Player1.Gamertag + "goals.bdg", lFolder + "allgoals.bdg");
                 Assert.Throws<Exception>(() => lGoals.LoadGoals(lFolder));
 
-                // A failed load keeps its file open, so the second case has a folder of its own.
                 lFolder = NewFolder();
                 lGoals.SaveGoals(lFolder);
                 File.Move(lFolder + "allgoals.bdg", lFolder + Player1.Gamertag + "goals.bdg");

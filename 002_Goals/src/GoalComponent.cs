@@ -215,10 +215,9 @@ namespace Goals {
                     float notFac = evnt.timeElapsed < 0.5f ? 0 : ((evnt.timeElapsed < 1f) ? (evnt.timeElapsed - 0.5f) * 2 : (evnt.timeElapsed > evnt.maxTime - 0.5f) ? (1f - (evnt.timeElapsed - (evnt.maxTime - 0.5f)) * 2) : 1f);
 
                     // Number of middle tiles needed to fit the wider of the two text lines.
-                    // iconScale cancels out, so this is the text width / 128 rounded. For 300 px
-                    // of text, that is Math.Round(2.34) = 2 tiles. Rounding down can leave text
-                    // overhanging the tiles.
-                    int mWidth = (int)Math.Round(Math.Max(spriteFont.MeasureString(evnt.goal.Name).X, spriteFont.MeasureString("Goal Won" + (evnt.goal.GoalScore > 0 ? " - " + evnt.goal.GoalScore + "pts" : "")).X) * iconScale / (texIconFrameMiddle.Width * iconScale));
+                    // iconScale cancels out, so this is the text width / 128 rounded up. For 300
+                    // px of text, that is Math.Ceiling(2.34) = 3 tiles.
+                    int mWidth = (int)Math.Ceiling(Math.Max(spriteFont.MeasureString(evnt.goal.Name).X, spriteFont.MeasureString("Goal Won" + (evnt.goal.GoalScore > 0 ? " - " + evnt.goal.GoalScore + "pts" : "")).X) * iconScale / (texIconFrameMiddle.Width * iconScale));
                     float mWidthR = mWidth * (texIconFrameMiddle.Width * iconScale);
 
                     // Min/Max names are crossed: the left cap spans frameXMin..frameXMax, the
@@ -448,6 +447,7 @@ namespace Goals {
             // The leading tag keeps a per-gamer file from being parsed as a global one, and the
             // reverse.
             if (bRead.ReadChar() != 'g') {
+                bRead.Close();
                 throw new Exception("Wrong type of file! Load a file in the global area");
             }
             int gamerWithGoalsCount = bRead.ReadInt32();
@@ -481,6 +481,7 @@ namespace Goals {
 
             BinaryReader bRead = new BinaryReader(File.OpenRead(fullPath));
             if (bRead.ReadChar() != 'i') {
+                bRead.Close();
                 throw new Exception("Wrong type of file! Load a file in the gamer's area");
             }
 
