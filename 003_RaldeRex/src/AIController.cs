@@ -96,7 +96,15 @@ namespace RaldeRex
                 // Save the AI waypoints
                 System.Console.Out.WriteLine("Saving track AI waypoints...");
 
-                StorageContainer container = Guide.EndShowStorageDeviceSelector(mSaveDataResult).OpenContainer(mGame.mGameTitle);
+                // A cancelled selector gives no device: nothing is saved, and a later save may ask
+                // again.
+                StorageDevice device = Guide.EndShowStorageDeviceSelector(mSaveDataResult);
+                if (device == null)
+                {
+                    mSaveDataResult = null;
+                    return;
+                }
+                StorageContainer container = device.OpenContainer(mGame.mGameTitle);
 
                 string filename = System.IO.Path.Combine(container.Path, "AIWaypoints.xml");
 
@@ -148,11 +156,12 @@ namespace RaldeRex
             settings.IgnoreWhitespace = true;
             settings.IgnoreProcessingInstructions = true;
             settings.IgnoreComments = true;
+            settings.CloseInput = true;
             try
             {
                 // Track folders are numbered from 1, while the tournament and race indexes count
                 // from 0.
-                XmlReader textReader = XmlReader.Create(TitleContainer.OpenStream("Content/Levels/Track" + (mGame.mTournamentIndex + 1).ToString() + "_" + (mGame.mTournamentRaceNumber + 1).ToString() + "/AIWaypoints.xml"), settings);
+                using XmlReader textReader = XmlReader.Create(TitleContainer.OpenStream("Content/Levels/Track" + (mGame.mTournamentIndex + 1).ToString() + "_" + (mGame.mTournamentRaceNumber + 1).ToString() + "/AIWaypoints.xml"), settings);
 
                 XmlSerializer serializer = new XmlSerializer(typeof(List<AIWaypoint>));
                 mTrackWaypoints = (List<AIWaypoint>)serializer.Deserialize(textReader);

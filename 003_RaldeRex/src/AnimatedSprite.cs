@@ -50,7 +50,7 @@ namespace RaldeRex
 
             // This path is relative to the working directory, unlike the sprite sheet, which goes
             // through the content manager.
-            XmlTextReader reader = new XmlTextReader("Content//" + mFolderName + "//Animdata.xml");
+            using XmlTextReader reader = new XmlTextReader("Content//" + mFolderName + "//Animdata.xml");
             // With no resolver, external entities and DTDs are not fetched.
             reader.XmlResolver = null;
 

@@ -94,6 +94,8 @@ namespace RaldeRex
                 mActiveTimer = 0;
 
                 mScreenMode = mode;
+                // Each opening shows the list from its start, just after the top three.
+                mCurrentScoreIndex = 3;
                 // The main menu opens directly on the leaderboard with X already at its maximum,
                 // so there is no slide. A zero background fade time makes the background opaque as
                 // soon as the timer advances.
@@ -295,7 +297,7 @@ namespace RaldeRex
                             }
                             else
                             {
-                                mGame.mParticleSystem.Init((float)(mGame.mWindowWidth / mGame.mWindowHeight), mGame.Content, mGame.mSpriteBatch, 8192);
+                                mGame.mParticleSystem.Init((float)mGame.mWindowWidth / mGame.mWindowHeight, mGame.Content, mGame.mSpriteBatch, 8192);
                                 mGame.mOSDParticleSystem.reset();
                                 mGame.mParticleSystem.reset();
                                 mGame.mMenu.enable(true);
@@ -317,7 +319,8 @@ namespace RaldeRex
             if (mGame.mHighScores != null)
             {
                 // Falls back to the first signed-in gamer when the active player index matches
-                // none. The loop sets 0 after each miss and stops on a match.
+                // none. The loop sets 0 after each miss and stops on a match; with no gamer
+                // signed in it stays -1 and no record is read.
                 int gamerindex = -1;
                 for (int i = 0; i < Gamer.SignedInGamers.Count; ++i)
                 {
@@ -328,7 +331,7 @@ namespace RaldeRex
                     }
                     gamerindex = 0;
                 }
-                if (Gamer.SignedInGamers[gamerindex] != null)
+                if (gamerindex >= 0 && Gamer.SignedInGamers[gamerindex] != null)
                 {
 					int currentPlayerGlobalLeaderboardIndex = mGame.mHighScores.GetGlobalPosition(Gamer.SignedInGamers[gamerindex].Gamertag, 
 						(mGame.mTournamentIndex * 4) + mGame.mTournamentRaceNumber);

@@ -80,11 +80,20 @@ namespace RaldeRex
         /// </summary>
         private void LoadAndQuit()
         {
-            if (mGame.mActivePlayerIndex < Gamer.SignedInGamers.Count && Gamer.SignedInGamers[mGame.mActivePlayerIndex] != null)
+            // The gamer signed in on the chosen pad, wherever they stand among the signed-in gamers.
+            SignedInGamer gamer = null;
+            foreach (SignedInGamer signedInGamer in Gamer.SignedInGamers)
+            {
+                if ((int)signedInGamer.PlayerIndex == mGame.mActivePlayerIndex)
+                {
+                    gamer = signedInGamer;
+                }
+            }
+            if (gamer != null)
             {
 				try
 				{
-	                mGame.mAchievements.LoadGoals(mGame.mGameTitle, Gamer.SignedInGamers[mGame.mActivePlayerIndex]);
+	                mGame.mAchievements.LoadGoals(mGame.mGameTitle, gamer);
 				}
 				catch( System.Exception )
 				{
@@ -92,7 +101,7 @@ namespace RaldeRex
                 mGame.mHighScores.mActivePlayerIndex = (PlayerIndex)mGame.mActivePlayerIndex;
                 mGame.mHighScores.mbSafeToAccessDisk = true;
                 mGame.mHighScores.requestLoad();
-                mGame.mActiveGamerName = Gamer.SignedInGamers[mGame.mActivePlayerIndex].Gamertag;
+                mGame.mActiveGamerName = gamer.Gamertag;
             }
             else
             {
