@@ -47,7 +47,7 @@ namespace XNACommonExample
             mTrack.mrGraphicsX = GraphicsDevice.Viewport.Width;
             mTrack.mrGraphicsY = GraphicsDevice.Viewport.Height;
             mTrack.Init(GraphicsDevice.Viewport.AspectRatio, Content, mSpriteBatch, new StorageDevice());
-            // Load reads the track file, so the default track is saved first.
+            // The default track is saved first, so Load reads it back from the file.
             mTrack.SaveToDisk();
             mTrack.Load();
             mTrack.SetEditMode(true);
