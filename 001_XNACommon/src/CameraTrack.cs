@@ -396,11 +396,6 @@ namespace XNACommon
                 }
 
                 mrTrackTime += (float)gameTime.ElapsedGameTime.TotalSeconds;
-                // Play stops at the end of the track, on the last node.
-                if (mrTrackTime >= mrTotalTime)
-                {
-                    mrTrackTime = mrTotalTime;
-                }
             }
 
             if (mbInEditMode)
@@ -585,13 +580,13 @@ namespace XNACommon
                 {
                     mrTrackTime = 0;
                 }
+            }
 
-                // Clamping to mrTotalTime stops the editor from stepping past the last node's
-                // time.
-                if (mrTrackTime >= mrTotalTime)
-                {
-                    mrTrackTime = mrTotalTime;
-                }
+            // Clamping to mrTotalTime stops play, and the editor's stepping, at the last node's
+            // time.
+            if (mrTrackTime >= mrTotalTime)
+            {
+                mrTrackTime = mrTotalTime;
             }
         }
 
