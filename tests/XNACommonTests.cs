@@ -226,11 +226,11 @@ namespace RaldeRex.Tests
         }
     }
 
-    public class EvveVelTests
+    public class ParticleTests
     {
-        static EvveVel Launch(Vector3 lPos, Vector3 lMomentum, bool lbGravity, bool lbFriction, float lrLife)
+        static Particle Launch(Vector3 lPos, Vector3 lMomentum, bool lbGravity, bool lbFriction, float lrLife)
         {
-            EvveVel lParticle = new EvveVel();
+            Particle lParticle = new Particle();
             lParticle.Init(null, 1.0f);
             lParticle.Activate(lPos, lMomentum, lbGravity, lbFriction, lrLife, (Model)null);
             return lParticle;
@@ -239,7 +239,7 @@ namespace RaldeRex.Tests
         [Fact]
         public void MovesByItsMomentumAndGravityPullsAfterTheMove()
         {
-            EvveVel lParticle = Launch(Vector3.Zero, new Vector3(10, 0, 0), true, false, 10);
+            Particle lParticle = Launch(Vector3.Zero, new Vector3(10, 0, 0), true, false, 10);
             lParticle.Update(1);
             Assert.Equal(new Vector3(10, 0, 0), lParticle.mPos);
             lParticle.Update(1);
@@ -249,7 +249,7 @@ namespace RaldeRex.Tests
         [Fact]
         public void FrictionSlowsEveryUpdateAndLifeRunsOut()
         {
-            EvveVel lParticle = Launch(Vector3.Zero, new Vector3(100, 0, 0), false, true, 1);
+            Particle lParticle = Launch(Vector3.Zero, new Vector3(100, 0, 0), false, true, 1);
             lParticle.Update(0.6f);
             Assert.Equal(99, lParticle.mMomentum.X, 3);
             Assert.True(lParticle.mbActive);
@@ -263,12 +263,12 @@ namespace RaldeRex.Tests
         [Fact]
         public void BouncesOffZeroYOnlyWhenFalling()
         {
-            EvveVel lFalling = Launch(new Vector3(0, 1, 0), new Vector3(0, -20, 0), false, false, 10);
+            Particle lFalling = Launch(new Vector3(0, 1, 0), new Vector3(0, -20, 0), false, false, 10);
             lFalling.mbBounceOffZeroY = true;
             lFalling.Update(0.1f);
             Assert.Equal(20, lFalling.mMomentum.Y);
 
-            EvveVel lRising = Launch(new Vector3(0, -5, 0), new Vector3(0, 10, 0), false, false, 10);
+            Particle lRising = Launch(new Vector3(0, -5, 0), new Vector3(0, 10, 0), false, false, 10);
             lRising.mbBounceOffZeroY = true;
             lRising.Update(0.1f);
             Assert.Equal(10, lRising.mMomentum.Y);

@@ -11,7 +11,7 @@ namespace XNACommon
     /// </summary>
     public class ParticleSystem
     {
-        public EvveVel[] maParticle = new EvveVel[0];
+        public Particle[] maParticle = new Particle[0];
 
         /// <summary>
         /// Particles are drawn at their position less this.
@@ -24,10 +24,10 @@ namespace XNACommon
         public void Init(float lrAspectRatio, ContentManager lContent, SpriteBatch lSpriteBatch, int lnMaxParticles)
         {
             mSpriteBatch = lSpriteBatch;
-            maParticle = new EvveVel[lnMaxParticles];
+            maParticle = new Particle[lnMaxParticles];
             for (int i = 0; i < lnMaxParticles; i++)
             {
-                maParticle[i] = new EvveVel();
+                maParticle[i] = new Particle();
                 maParticle[i].Init(lContent, lrAspectRatio);
             }
             mnNextParticle = 0;
@@ -35,7 +35,7 @@ namespace XNACommon
 
         public void reset()
         {
-            foreach (EvveVel lParticle in maParticle)
+            foreach (Particle lParticle in maParticle)
             {
                 lParticle.mbActive = false;
             }
@@ -54,7 +54,7 @@ namespace XNACommon
                 return;
             }
 
-            EvveVel lParticle = maParticle[mnNextParticle];
+            Particle lParticle = maParticle[mnNextParticle];
             mnNextParticle = (mnNextParticle + 1) % maParticle.Length;
 
             lParticle.Activate(lPos, lVelocity, lbGravity, lbFriction, lrLifeSpan, lTexture);
@@ -70,7 +70,7 @@ namespace XNACommon
         {
             mCamPos = lCamPos;
 
-            foreach (EvveVel lParticle in maParticle)
+            foreach (Particle lParticle in maParticle)
             {
                 if (!lParticle.mbActive)
                 {
@@ -94,7 +94,7 @@ namespace XNACommon
         {
             mSpriteBatch.Begin(SpriteSortMode.Deferred, BlendState.Additive);
 
-            foreach (EvveVel lParticle in maParticle)
+            foreach (Particle lParticle in maParticle)
             {
                 if (!lParticle.mbActive || lParticle.mSpriteTexture == null || lParticle.mrStartLifeSpan <= 0)
                 {

@@ -71,7 +71,7 @@ namespace XNACommonExample
 
         static void ParticleExample()
         {
-            EvveVel lParticle = new EvveVel();
+            Particle lParticle = new Particle();
             lParticle.Init(null, 1.0f);
             lParticle.mbBounceOffZeroY = true;
             lParticle.Activate(new Vector3(0, 2, 0), new Vector3(4, 0, 0), true, true, 2.0f, (Model)null);

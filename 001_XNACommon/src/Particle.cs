@@ -10,7 +10,7 @@ using Microsoft.Xna.Framework.Media;
 
 namespace XNACommon
 {
-    public class EvveVel
+    public class Particle
     {
         float mAspectRatio;
 
@@ -95,7 +95,7 @@ namespace XNACommon
         /// <summary>
         /// Set active false for inactive - new'ing class so no real need for now.
         /// </summary>
-        public void Particle()
+        public Particle()
         {
             mbActive = false;
         }
