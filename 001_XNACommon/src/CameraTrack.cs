@@ -142,7 +142,7 @@ namespace XNACommon
             {
                 // Node i gets time i * 10, e.g. node 3 is at 30 seconds, which keeps node times
                 // rising, as the lerp in Update requires.
-                mTrackData.AddNode(lFrom, lTarg, (float)(i * 10));
+                mTrackData.AddNode(lFrom, lTarg, i * 10);
             }
 
             mnNumNodes = V_MAX_CAMERA_NODES;

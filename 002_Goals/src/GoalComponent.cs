@@ -404,7 +404,7 @@ namespace Goals {
                 }
             }
             else {
-                bWrite.Write((int)0);
+                bWrite.Write(0);
             }
             bWrite.Close();
         }

@@ -239,15 +239,15 @@ namespace RaldeRex
 
                     if (waypoint.mFacing == AIWaypoint.Facing.Omni)
                     {
-                        facing = (float)(MathHelper.PiOver2 + (MathHelper.Pi / 32) * radius);
+                        facing = MathHelper.PiOver2 + (MathHelper.Pi / 32) * radius;
                     }
                     else if (waypoint.mFacing == AIWaypoint.Facing.Down)
                     {
-                        facing = (float)(MathHelper.PiOver2 + (MathHelper.Pi / 64) * radius);
+                        facing = MathHelper.PiOver2 + (MathHelper.Pi / 64) * radius;
                     }
                     else if (waypoint.mFacing == AIWaypoint.Facing.Up)
                     {
-                        facing = (float)(MathHelper.Pi + (MathHelper.Pi / 64) * radius);
+                        facing = MathHelper.Pi + (MathHelper.Pi / 64) * radius;
                     }
 
                     mGame.mSpriteBatch.Draw(mGame.mRenderObjects.mPixelTexture,

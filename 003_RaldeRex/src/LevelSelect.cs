@@ -194,7 +194,7 @@ namespace RaldeRex
             {
                 // While fading out, this call runs an extra 1/60 s particle step each draw, so
                 // existing sparkles die out faster.
-                mGame.mParticleSystem.Update((float)(1.0f / 60.0f), Vector2.Zero);
+                mGame.mParticleSystem.Update(1.0f / 60.0f, Vector2.Zero);
             }
 
             if (mGame.mCurrentGameMode == Game1.GameMode.Tournament)
@@ -226,7 +226,7 @@ namespace RaldeRex
             {
                 // A zero timestep is treated as one 60 Hz frame so the flash and fade timers still
                 // advance.
-                if (timeStep == 0) timeStep = (float)(1.0f / 60.0f);
+                if (timeStep == 0) timeStep = 1.0f / 60.0f;
                 mActiveTimer += timeStep;
                 if (!mQuitting && !mQuittingBack)
                 {

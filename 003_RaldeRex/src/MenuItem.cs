@@ -102,7 +102,7 @@ namespace RaldeRex
             col.R = (byte)(255 - rDiff * frac);
             col.G = (byte)(255 - gDiff * frac);
             col.B = (byte)(255 - bDiff * frac);
-            col.A = (byte)((float)(255) * alphaFraction);
+            col.A = (byte)(255 * alphaFraction);
 
             Vector2 actualPosition = mPosition;
             // Raises larger text so it grows about its middle: 18 px up at full 1.6 scale, 0.6 x
@@ -270,7 +270,7 @@ namespace RaldeRex
             if (mSelected)
                 col = Color.Red;
 
-            col.A = (byte)((float)(255) * alphaFraction);
+            col.A = (byte)(255 * alphaFraction);
 
             mGame.DrawStringWithShadow(mGame.mRenderObjects.mFont, mPosition, mTitle + ": " + mValidChoices[mCurrentOptionIndex], col, mFontScale, mCenterText);
         }
@@ -294,7 +294,7 @@ namespace RaldeRex
             if (mSelected)
                 col = Color.Red;
 
-            col.A = (byte)((float)(255) * alphaFraction);
+            col.A = (byte)(255 * alphaFraction);
 
             if (mCurrentOptionIndex == 0)
             {
@@ -340,7 +340,7 @@ namespace RaldeRex
             if (mSelected)
                 col = Color.Red;
             
-            col.A = (byte)((float)(255) * alphaFraction);
+            col.A = (byte)(255 * alphaFraction);
 
             if (mCurrentOptionIndex == 0)
             {

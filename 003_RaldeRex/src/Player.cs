@@ -458,7 +458,7 @@ namespace RaldeRex
 
                 // The wall probe looks ahead in the direction of travel: at proportion 0.5 with no
                 // boost it checks 40 × 1 + 10 = 50 pixels below the racer.
-                tilePos.Y += (float)(mWallCollisionCheckDist * (2 * (mCurrentXProportion)) + nAutoCorrectAmount);
+                tilePos.Y += mWallCollisionCheckDist * (2 * (mCurrentXProportion)) + nAutoCorrectAmount;
                 topPos.Y -= 10;  // be a bit generous here - the hull is ~ 20 pixels high
                 bottomPos.Y += 10; // be a bit generous here - the hull is ~ 20 pixels high
 
@@ -663,7 +663,7 @@ namespace RaldeRex
 
                         // Position 0 is the leader, so trailing racers accelerate faster: position
                         // 3 gives 1 + 3 × 0.05 = 1.15 times the base rate.
-                        float lfSpeedIncrement = 1.0f + ((float)mRacePosition * mPositionBasedAccelerationBoost); // the higher up the field you are, the faster you speed up
+                        float lfSpeedIncrement = 1.0f + (mRacePosition * mPositionBasedAccelerationBoost); // the higher up the field you are, the faster you speed up
 
                         // Before the race has started, everyone accelerates at the same rate
                         // regardless of position.
@@ -896,7 +896,7 @@ namespace RaldeRex
                     var lColor = new Vector4(1);
                     lColor = Vector4.One;
                     mGame.mParticleSystem.AddDirectionalExpandingParticle(vec, dir, mGame.mRenderObjects.mSmallGlow, false, true,
-                                                                        0.1f + mGame.mrNormalisedKick * 3.0f, 5.0f, lColor, -8.0f, 256.0f, (float)mCurrentSpeed / (float)mMaxSpeed / 2);
+                                                                        0.1f + mGame.mrNormalisedKick * 3.0f, 5.0f, lColor, -8.0f, 256.0f, mCurrentSpeed / mMaxSpeed / 2);
 
 
                 for (int i = 0; i < 16; i++)
@@ -905,7 +905,7 @@ namespace RaldeRex
                     dir = new Vector3(mGame.mRand.Next(-64, 64), mGame.mRand.Next(-64, 64), 0);
 
                     mGame.mParticleSystem.AddDirectionalExpandingParticle(vec, dir, mGame.mRenderObjects.mSmallGlow, false, true,
-                                                                            1.0f + mGame.mrNormalisedKick * 1.5f, 0.1f, lColor, -8.0f, 256.0f, (float)mCurrentSpeed / (float)mMaxSpeed / 2);
+                                                                            1.0f + mGame.mrNormalisedKick * 1.5f, 0.1f, lColor, -8.0f, 256.0f, mCurrentSpeed / mMaxSpeed / 2);
                 }
                 }
             }
@@ -925,7 +925,7 @@ namespace RaldeRex
                         var lColor = mColor.ToVector4();
 
                         mGame.mParticleSystem.AddDirectionalExpandingParticle(vec, dir, mGame.mRenderObjects.mSmallGlow, false, true,
-                                                                                0.2f + mGame.mrNormalisedKick * 1.0f, 5.0f, lColor, -8.0f, 256.0f, (float)mCurrentSpeed / (float)mMaxSpeed / 2);
+                                                                                0.2f + mGame.mrNormalisedKick * 1.0f, 5.0f, lColor, -8.0f, 256.0f, mCurrentSpeed / mMaxSpeed / 2);
                 }
             }
         }
