@@ -217,16 +217,16 @@ namespace Goals {
                     // Number of middle tiles needed to fit the wider of the two text lines.
                     // iconScale cancels out, so this is the text width / 128 rounded up. For 300
                     // px of text, that is Math.Ceiling(2.34) = 3 tiles.
-                    int mWidth = (int)Math.Ceiling(Math.Max(spriteFont.MeasureString(evnt.goal.Name).X, spriteFont.MeasureString("Goal Won" + (evnt.goal.GoalScore > 0 ? " - " + evnt.goal.GoalScore + "pts" : "")).X) * iconScale / (texIconFrameMiddle.Width * iconScale));
-                    float mWidthR = mWidth * (texIconFrameMiddle.Width * iconScale);
+                    int middleTiles = (int)Math.Ceiling(Math.Max(spriteFont.MeasureString(evnt.goal.Name).X, spriteFont.MeasureString("Goal Won" + (evnt.goal.GoalScore > 0 ? " - " + evnt.goal.GoalScore + "pts" : "")).X) * iconScale / (texIconFrameMiddle.Width * iconScale));
+                    float middleWidth = middleTiles * (texIconFrameMiddle.Width * iconScale);
 
                     // Min/Max names are crossed: the left cap spans frameXMin..frameXMax, the
                     // middle spans frameXMax..frameXMax2, and the right cap spans
                     // frameXMax2..frameXMin2.
-                    int frameXMin = (int)(notPos.X - mWidthR / 2 - texIconFrameLeft.Width * iconScale);
-                    int frameXMax = (int)((notPos.X - mWidthR / 2));
-                    int frameXMax2 = (int)((notPos.X + mWidthR / 2));
-                    int frameXMin2 = (int)((notPos.X + mWidthR / 2 + texIconFrameRight.Width * iconScale));
+                    int frameXMin = (int)(notPos.X - middleWidth / 2 - texIconFrameLeft.Width * iconScale);
+                    int frameXMax = (int)((notPos.X - middleWidth / 2));
+                    int frameXMax2 = (int)((notPos.X + middleWidth / 2));
+                    int frameXMin2 = (int)((notPos.X + middleWidth / 2 + texIconFrameRight.Width * iconScale));
 
                     // Height is scaled by notFac, so the frame opens and closes vertically around
                     // notPos.Y.
@@ -237,7 +237,7 @@ namespace Goals {
                         // One stretched middle piece covers the full middle span, and the loop
                         // below then draws each tile at native proportions.
                         sb.Draw(texIconFrameMiddle, new Rectangle(frameXMax, frameYMin, frameXMax2 - frameXMax, frameYMax - frameYMin), new Color(1f, 1f, 1f, notFac));
-                        for (int x = 0; x < mWidth; x++)
+                        for (int x = 0; x < middleTiles; x++)
                             sb.Draw(texIconFrameMiddle, new Rectangle((int)(frameXMax + x * texIconFrameMiddle.Width * iconScale), frameYMin, (int)(texIconFrameMiddle.Width * iconScale), frameYMax - frameYMin), new Color(1f, 1f, 1f, notFac));
                         sb.Draw(texIconFrameLeft, new Rectangle(frameXMin, frameYMin, frameXMax - frameXMin, frameYMax - frameYMin), new Color(1f, 1f, 1f, notFac));
                         sb.Draw(texIconFrameRight, new Rectangle(frameXMax2, frameYMin, frameXMin2 - frameXMax2, frameYMax - frameYMin), new Color(1f, 1f, 1f, notFac));

@@ -360,17 +360,17 @@ namespace RaldeRex
                 }
             }
 
-            int nSixteenthsPerMeasure = mGame.mnBeats;
-            if ((nSixteenthsPerMeasure % 4) != 0)
+            int nBeat = mGame.mnBeats;
+            if ((nBeat % 4) != 0)
             {
                 return;
             }
 
-            if (mnLastBeat == nSixteenthsPerMeasure)
+            if (mnLastBeat == nBeat)
             {
                 return;
             }
-            mnLastBeat = nSixteenthsPerMeasure;
+            mnLastBeat = nBeat;
 
             bool bPlayNote = false;
             if ((((wasUpPressed() != 0) && ((mGame.mCurrentRaceType != Game1.RaceType.Formation) || (mnLineIndex == mGame.mActiveFormationModeLine))) || (mFormationModeMoveUp)))
@@ -958,12 +958,12 @@ namespace RaldeRex
             }
             else
             {
-                float mForwardSpeed = (mCurrentSpeed + lrExtraProgress+mTileBoostAmount) * (1 - Math.Abs(mCurrentXProportion));
-                if (mForwardSpeed > (mCurrentSpeed+mTileBoostAmount))
+                float lrForwardSpeed = (mCurrentSpeed + lrExtraProgress+mTileBoostAmount) * (1 - Math.Abs(mCurrentXProportion));
+                if (lrForwardSpeed > (mCurrentSpeed+mTileBoostAmount))
                 {
-                    mForwardSpeed = mCurrentSpeed+mTileBoostAmount;
+                    lrForwardSpeed = mCurrentSpeed+mTileBoostAmount;
                 }
-                mPosition.X += mForwardSpeed * timeStep;
+                mPosition.X += lrForwardSpeed * timeStep;
                 mPosition.Y += ((mCurrentSpeed + lrExtraProgress+mTileBoostAmount) * (mCurrentXProportion)) * timeStep;
             }
 
