@@ -38,12 +38,12 @@ namespace RaldeRex
         const int V_NUM_PLAYERS = 8;
         const int V_NUM_LAPS = 3;
         const int V_NUM_HIGH_SCORE_TABLES = 20;
-        const int V_PLAY_TIME_TABLE = 19;
+        public const int V_PLAY_TIME_TABLE = 19;
         const int V_FORMATION_LOOP_FRAMES = 480;
         const int V_TILE_BARRIER = 1;
         const int V_TILE_SPEED_UP = 2;
-        const float V_TOP_WALL_Y = 128.0f;
-        const float V_BOTTOM_WALL_Y = 640.0f;
+        public const float V_TOP_WALL_Y = 128.0f;
+        public const float V_BOTTOM_WALL_Y = 640.0f;
         const float V_SIXTEENTH_SECONDS = 60.0f / 150.0f / 4.0f;
         const float V_RACE_END_DELAY = 2.0f;
 

@@ -243,7 +243,7 @@ namespace RaldeRex
                                 // Race high-score tables are indexed tournament × 4 + race number,
                                 // matching mBestPositionInRace; table 19 holds total play time.
                                 mGame.mHighScores.AddHighScore(gamertag.Gamertag, (int)mFinalRaceTime, (mGame.mTournamentIndex * 4) + mGame.mTournamentRaceNumber);
-                                mGame.mHighScores.AddHighScore(gamertag.Gamertag, (mGame.mThisPlayTimeMinutes+mGame.mSavedPlayTimeMinutes), 19); // top players
+                                mGame.mHighScores.AddHighScore(gamertag.Gamertag, (mGame.mThisPlayTimeMinutes+mGame.mSavedPlayTimeMinutes), Game1.V_PLAY_TIME_TABLE); // top players
                             }
                         }
                     }
@@ -475,8 +475,8 @@ namespace RaldeRex
                 }
 
                 // Rows 128 and 640 are the playfield's top and bottom walls in these checks.
-                bool bAtMinY = (topPos.Y <= 128.0f);
-                bool bAtMaxY = (bottomPos.Y >= 640.0f);
+                bool bAtMinY = (topPos.Y <= Game1.V_TOP_WALL_Y);
+                bool bAtMaxY = (bottomPos.Y >= Game1.V_BOTTOM_WALL_Y);
 
                 bool bMoveRequested = false;
 
@@ -495,8 +495,8 @@ namespace RaldeRex
                 }
 
                 // lets also get the tile that our next position will occupy
-                bool bMovingIntoWallY = (tilePos.Y <= 128.0f);
-                bool bMovingIntoWallAtMaxY = (tilePos.Y >= 640.0f);
+                bool bMovingIntoWallY = (tilePos.Y <= Game1.V_TOP_WALL_Y);
+                bool bMovingIntoWallAtMaxY = (tilePos.Y >= Game1.V_BOTTOM_WALL_Y);
 
                 // Only heading toward a nearby wall forces vertical slowing; moving away from it
                 // still lets input through.
@@ -539,7 +539,7 @@ namespace RaldeRex
 
                             // lnSpeedIncrement, lrFinalVol and lrPan are computed but not passed
                             // on; only the spark and the proportion change take effect.
-                            var lnSpeedIncrement = (int)((mPosition.Y - 128.0f) / 77.0f);
+                            var lnSpeedIncrement = (int)((mPosition.Y - Game1.V_TOP_WALL_Y) / 77.0f);
                             if (lnSpeedIncrement > 5)
                             {
                                 lnSpeedIncrement = 5;
@@ -582,7 +582,7 @@ namespace RaldeRex
                                 mrPan = 0;
                             }
 
-                            var lnSpeedIncrement = (int)((mPosition.Y - 128.0f) / 77.0f);
+                            var lnSpeedIncrement = (int)((mPosition.Y - Game1.V_TOP_WALL_Y) / 77.0f);
                             if (lnSpeedIncrement > 5)
                             {
                                 lnSpeedIncrement = 5;
